@@ -29,7 +29,7 @@ namespace Jotunn.Configs
 
         public void AddRequirement(string item, int amount, int amountPerLevel)
         {
-            Requirements.Add(new RequirementConfig { Item = item, Amount = amount, AmountPerLevel = amountPerLevel });
+            Requirements.Add(new RequirementConfig { Item = item, Amount = amount });
         }
     }
 
@@ -37,7 +37,6 @@ namespace Jotunn.Configs
     {
         public string Item;
         public int Amount;
-        public int AmountPerLevel;
     }
 
     public class CookingConversionConfig

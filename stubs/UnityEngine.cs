@@ -20,7 +20,6 @@ namespace UnityEngine
         {
             GameObject copy = new GameObject(original.name);
             copy.transform.SetParent(parent);
-            copy.transform.localScale = original.transform.localScale;
             foreach (Component component in original.components)
             {
                 Component clone = (Component)CopyData(component);
